@@ -7,11 +7,6 @@ using System.Security.Principal;
 
 namespace bravevex
 {
-    // делегат, оборабатывающий полученное сообщение
-    public delegate void message_received_delegate(byte[] buf);
-
-    public delegate void method_invoker_delegate();
-
     /// <summary>
     /// класс описывает функции создания - слушателя канала связи - именованного канала,
     /// передачи от него сообщения делегату
