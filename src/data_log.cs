@@ -32,7 +32,6 @@ namespace bravevex
 		{
 			if(file_stream != null)
 			{
-				file_stream.Flush();
 				file_stream.Close();
 			}
 		}
