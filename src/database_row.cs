@@ -645,7 +645,7 @@ namespace bravevex
 						dr[0] = al_new_names[i];
 						for(j = 0 ; j < rows_array.Count ; j ++ )
 						{
-							dr[Convert.ToString( j + 1 )] = ((database_row)rows_array[j])[al_new_ids[i]].ToString();
+							dr[j + 1] = ((database_row)rows_array[j])[al_new_ids[i]].ToString();
 						}
 						dataTable.Rows.Add( dr );
 					}
