@@ -95,10 +95,7 @@ namespace bravevex
 		{
 			bool return_value;
 			
-			lock( this )
-			{
-				return_value = handle.WaitOne();
-			}
+			return_value = handle.WaitOne();
 			
 			return return_value;
 		}
@@ -111,10 +108,7 @@ namespace bravevex
 		{
 			bool return_value;
 			
-			lock( this )
-			{
-				return_value = handle.WaitOne(millisecondsTimeout, exitContext);
-			}
+			return_value = handle.WaitOne(millisecondsTimeout, exitContext);
 			
 			return return_value;
 		}
