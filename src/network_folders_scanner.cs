@@ -27,7 +27,7 @@ namespace bravevex
 			position = 0;
 			for(; slash_count < 3; slash_count++)
 			{
-				position = str_new_path.IndexOf('\\', position);
+				position = str_new_path.IndexOf('\\', position + 1);
 			}
 			
 			if(position == -1)
