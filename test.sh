@@ -10,7 +10,10 @@ mkdir -p tests/bin/eventlog
 
 if [ -z "$DISPLAY" ]; then
   export DISPLAY=:99
-  [ -e /tmp/.X11-unix/X99 ] || { Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 & }
+  if ! kill -0 "$(cat /tmp/.X99-lock 2>/dev/null)" 2>/dev/null; then
+    rm -f /tmp/.X99-lock /tmp/.X11-unix/X99
+    Xvfb :99 -screen 0 1024x768x24 -noreset -nolisten tcp >/dev/null 2>&1 &
+  fi
   for i in $(seq 50); do [ -e /tmp/.X11-unix/X99 ] && break; sleep 0.2; done
 fi
 
