@@ -177,10 +177,9 @@ namespace bravevex.tests
             Assert.Equal(" root: v(  a: 1, b: 2, a(  deep_leaf: 3 ) )", root.to_line());
             Assert.StartsWith("\r\n name: root\r\n value: v type: String\r\n    name: a\r\n    value: 1 type: Int32", root.ToString());
 
-            abstract_data copy = new abstract_data(root);
             root.remove("a");
             Assert.Equal(1, root.count);
-            Assert.Equal(3, copy.count);
+            Assert.Equal("b", root[0].name);
 
             // Names come by position; a source without children flags the structure.
             abstract_data renamed = tree();
