@@ -639,7 +639,7 @@ namespace bravevex
 				dataTable.PrimaryKey = new DataColumn[]{dataTable.Columns[parameter_name_column]};
 				for(i = 0 ; i < al_new_ids.Length ; i ++ )
 				{
-					if(i_new_header_id < 0 || i != i_new_header_id )
+					if(i_new_header_id < 0 || al_new_ids[i] != i_new_header_id )
 					{
 						dr = dataTable.NewRow();
 						dr[0] = al_new_names[i];

@@ -218,6 +218,9 @@ namespace bravevex.tests
             table = rows.get_rows_table_transposed(new int[] { person_row.age, person_row.name }, new string[] { "Age", "Name" }, person_row.name);
             Assert.Equal("bob", table.Columns[2].ColumnName);
             Assert.Equal(new object[] { "Age", "30", "25", "41" }, table.Rows[0].ItemArray);
+            table = rows.get_rows_table_transposed(ids, names, person_row.name);
+            Assert.Equal(1, table.Rows.Count);
+            Assert.Equal(new object[] { "Age", "30", "25", "41" }, table.Rows[0].ItemArray);
             table = rows.get_rows_table_transposed(ids);
             Assert.Equal("cid", table.Columns[2].ColumnName);
             Assert.Equal(new object[] { "30", "25", "41" }, table.Rows[0].ItemArray);
