@@ -465,6 +465,7 @@ namespace bravevex
 						//
 						// Сделаем HTML-вую версию из входного сообщения log-я.
 						//
+						st_output_message = System.Net.WebUtility.HtmlEncode(st_output_message);
 
 						//
 						// Specify delimiters.
@@ -656,10 +657,11 @@ namespace bravevex
 			file_mutex.WaitOne(-1, false);
 			try
 			{
-				System.IO.StreamWriter file_writer = new System.IO.StreamWriter( file_path, true, System.Text.Encoding.Unicode );
-				file_writer.Write( str_new_message );
-				file_writer.Flush();
-				file_writer.Close();
+				using(System.IO.StreamWriter file_writer = new System.IO.StreamWriter( file_path, true, System.Text.Encoding.Unicode ))
+				{
+					file_writer.Write( str_new_message );
+					file_writer.Flush();
+				}
 			}
 			finally
 			{

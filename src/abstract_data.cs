@@ -149,8 +149,8 @@ namespace bravevex
         {
             string str_ = " ";
             str_ += name;
-            // Throws on a null parameter, unlike to_string which checks for null first.
-            string str_p = parameter.ToString(); 
+            // A null parameter gives an empty value part.
+            string str_p = Convert.ToString(parameter); 
             str_p = str_p.Trim(); 
             if ((str_p != null) && (str_p.Length != 0))
             {   

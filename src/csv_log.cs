@@ -95,10 +95,11 @@ namespace bravevex
         private void write(string str_new_file_path, string str_new_message)
         {
             // Appends as UTF-16, so every write to one file has to use the same encoding.
-            StreamWriter my_stream_writer = new StreamWriter(str_new_file_path, true, System.Text.Encoding.Unicode);
-            my_stream_writer.Write(str_new_message);
-            my_stream_writer.Flush();
-            my_stream_writer.Close();
+            using (StreamWriter my_stream_writer = new StreamWriter(str_new_file_path, true, System.Text.Encoding.Unicode))
+            {
+                my_stream_writer.Write(str_new_message);
+                my_stream_writer.Flush();
+            }
         }
         
         private void check_files()

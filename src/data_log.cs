@@ -53,7 +53,7 @@ namespace bravevex
 				
 				file_name = folder + name + file_id + extension;
 				
-				file_stream = File.Open(file_name, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
+				file_stream = File.Open(file_name, FileMode.Append, FileAccess.Write, FileShare.Read);
 			}
 		} 
 		

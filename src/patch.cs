@@ -44,11 +44,12 @@ namespace bravevex
 
             
             current_node = first;
-            while (true)
+            // An empty file has no first node.
+            while (current_node != null)
                 {
                     
                     if (current_node.Value.StartsWith("Index:")
-                        &&
+                        && current_node != last &&
                         current_node.Next.Value.StartsWith("====="))
                     {
                         if (block_prev != null)
@@ -66,8 +67,8 @@ namespace bravevex
                     i++;
                 
             }
-            // Closes the last block; block_prev is null when no header was found.
-            add(new item(block_prev,current_node));
+            // Closes the last block; without a header there is no block.
+            if (block_prev != null) add(new item(block_prev,current_node));
 
             temp = "<html><body><pre><font size=\"1\">";
             temp += items_html;
@@ -193,9 +194,9 @@ namespace bravevex
                     // next three share a yellow background.
                     if (i < 4)
                     {
-                        if (i == 0) temp += "<a name=\"" + bookmark + "\" id=\"" + bookmark + "\">";
+                        if (i == 0) temp += "<a name=\"" + System.Net.WebUtility.HtmlEncode(bookmark) + "\" id=\"" + System.Net.WebUtility.HtmlEncode(bookmark) + "\">";
                         if (i == 1) temp += "<span style=\"background-color: #FFFF99\">";
-                        temp += current_node.Value;
+                        temp += System.Net.WebUtility.HtmlEncode(current_node.Value);
                         if (i == 0) temp += "</a>";
                         temp += "<br>";
                         if (i == 3) temp += "</span>";
@@ -263,14 +264,17 @@ namespace bravevex
                 private void read()
                 {
                           data = first.Value.Substring(first.Value.IndexOf("@@") + 2).Trim();
-                          // Example: "-5,2 +10,3 @@ ctx" splits into "-5","2","+10","3",... so
-                          // indices 0 to 3 are the four numbers.
-                          string[] data_array = data.Split(' ',',');
+                          // Example: "-5,2 +10,3 @@ ctx" splits into "-5,2","+10,3",... A range
+                          // without a length ("-5") covers one line, so ",1" is appended to each
+                          // range and the first two numbers are its start and length.
+                          string[] data_array = data.Split(' ');
+                          string[] original_range = (data_array[0] + ",1").Split(',');
+                          string[] new_range = (data_array[1] + ",1").Split(',');
                           // Negated so "-5" becomes 5.
-                          original_start = -System.Convert.ToInt32(data_array[0]);
-                          original_length = System.Convert.ToInt32(data_array[1]);
-                          new_start = System.Convert.ToInt32(data_array[2]);
-                          new_length =  System.Convert.ToInt32(data_array[3]);
+                          original_start = -System.Convert.ToInt32(original_range[0]);
+                          original_length = System.Convert.ToInt32(original_range[1]);
+                          new_start = System.Convert.ToInt32(new_range[0]);
+                          new_length =  System.Convert.ToInt32(new_range[1]);
                           // Keeps only the range text before the closing "@@", which is used as
                           // the name and anchor.
                           data = data.Substring(0, data.IndexOf("@@"));
@@ -294,7 +298,7 @@ namespace bravevex
                               if(current_node.Value.StartsWith("+") ) temp += "<span style=\"background-color: #99FF99\">";
                               if(current_node.Value.StartsWith("-") ) temp += "<span style=\"background-color: #FF9595\">";
                               
-                              temp += current_node.Value;
+                              temp += System.Net.WebUtility.HtmlEncode(current_node.Value);
 
                               if (i == 0)
                               {

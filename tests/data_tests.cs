@@ -68,6 +68,28 @@ namespace bravevex.tests
             Assert.Equal("greeting.txt 1-3, greeting.txt 8-10, notes/list.txt 2-3", walked);
             Assert.False(hunks.next());
 
+            // Markup in the diff is shown as text, and a hunk header may leave out a length of 1.
+            File.WriteAllText(path, "Index: a&b.txt\n=====\n--- a&b.txt\n+++ a&b.txt\n@@ -20 +20,2 @@\n-<b>old</b>\n+<b>new</b>\n+two\n@@ -30 +31 @@\n-x\n+y\nIndex: z");
+            page = new patch();
+            page.path = path;
+            Assert.Contains("<a name=\"a&amp;b.txt\" id=\"a&amp;b.txt\">Index: a&amp;b.txt</a>", page.html);
+            Assert.Contains("#FF9595\">-&lt;b&gt;old&lt;/b&gt;</span>", page.html);
+            hunks = new patch.iterator(page);
+            walked = hunks.first + "-" + hunks.last;
+            hunks.next();
+            Assert.Equal("20-21, 31-31", walked + ", " + hunks.first + "-" + hunks.last);
+
+            // A diff without "Index:" blocks, empty or not, gives a page with no files.
+            foreach (string text_only in new string[] { "", "--- a\n+++ a\n@@ -1 +1 @@\n-a\n+b\n" })
+            {
+                File.WriteAllText(path, text_only);
+                page = new patch();
+                page.path = path;
+                Assert.Equal(0, page.count);
+                Assert.Equal("<html><body><pre><font size=\"1\"></font></pre></body></html>", page.html);
+            }
+
+            File.WriteAllText(path, diff);
             text_file text = new text_file(path);
             Assert.Equal(" Hello,\r\n-world\r\n", text.get_range(6, 7));
             Assert.Equal(new string[] { "-world", "+reader" }, text.get_range_array(7, 8));
@@ -175,6 +197,11 @@ namespace bravevex.tests
             Assert.Equal("deep_leaf", root.find_first_like("leaf").name);
             Assert.Null(root.find_first_like("none"));
             Assert.Equal(" root: v(  a: 1, b: 2, a(  deep_leaf: 3 ) )", root.to_line());
+            // A node with no value, such as a plain container, has no value part.
+            abstract_data container = new abstract_data();
+            container.name = "box";
+            container.add(tree());
+            Assert.Equal(" box(  root: v(  a: 1, b: 2, a(  deep_leaf: 3 ) ) )", container.to_line());
             Assert.StartsWith("\r\n name: root\r\n value: v type: String\r\n    name: a\r\n    value: 1 type: Int32", root.ToString());
 
             root.remove("a");

@@ -25,6 +25,7 @@ namespace bravevex.tests
             Assert.Equal(Path.Combine(folder, "app.htm"), log.FilePath);
             log.set_time_id("worker");
             log.message("plain info", AppLog.message_types.MT_INFO);
+            log.message("a <b>tag</b> & more", AppLog.message_types.MT_INFO);
             log.message("broken", "diagnostic text", AppLog.message_modes.MM_TEXT_FILE | AppLog.message_modes.MM_SHOW_DIAGNOSTICS, AppLog.message_types.MT_ERROR);
             AppLog.verbatim = AppLog.message_types.MT_WARNING;
             try
@@ -40,6 +41,7 @@ namespace bravevex.tests
             string text = read("app.htm");
             Assert.Contains("Thread: " + Thread.CurrentThread.ManagedThreadId + " Object: worker (", text);
             Assert.Contains("plain info", text);
+            Assert.Contains("a &lt;b&gt;tag&lt;/b&gt; &amp; more", text);
             Assert.Contains("-- Error: -- broken <br/>\r\ndiagnostic text", text);
             Assert.DoesNotContain("dropped", text);
             Assert.Contains("-- Error: -- outer <br/>\r\ninner cause", text);
