@@ -51,6 +51,8 @@ namespace bravevex
         if(!owned)
          {
           signaled = waited_event.WaitOne();
+          // Only this thread waits on the event, and it has been set: it is done with.
+          waited_event.Close();
           if(signaled)
              {
               current_mutex.WaitOne();

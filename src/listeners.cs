@@ -25,6 +25,8 @@ namespace bravevex
         private NamedPipeClientStream stream;
         // binary ридер для канала связи
         private BinaryReader reader;
+        // канал закрыт вызывающим - прослушивание завершается
+        private volatile bool bool_closed;
         #endregion
         #region события
 
@@ -61,6 +63,7 @@ namespace bravevex
             message_size = i_new_message_size;
             buffer = new byte[i_new_message_size];
             pipe_name = str_new_pipe_name;
+            bool_closed = false;
             init();
             mid.BeginInvoke(null, null);
         }
@@ -74,11 +77,15 @@ namespace bravevex
         }
         private void reinit()
         {
-            close();
+            if (stream != null)
+            {
+                stream.Dispose();
+            }
             init();
         }
         public void close()
         {
+            bool_closed = true;
             if (stream != null)
             {
                 stream.Dispose();
@@ -92,7 +99,7 @@ namespace bravevex
         private void listen()
         {
             connect();
-            while (true)
+            while (!bool_closed)
             {
                 int i_count = 0;
                 try
@@ -122,7 +129,7 @@ namespace bravevex
         private void connect()
         {
             bool bool_tmp = false; ;
-            while (!bool_tmp)
+            while (!bool_tmp && !bool_closed)
             {
                 Thread.Sleep(1000);
                 try

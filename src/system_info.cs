@@ -85,9 +85,11 @@ namespace bravevex
             string str_ret_val = "";            
             
             ManagementObjectSearcher results = new ManagementObjectSearcher("select * from " + str_new_table);
+            ManagementObjectCollection objects = null;
             try
             {
-                foreach (ManagementObject obj in results.Get())
+                objects = results.Get();
+                foreach (ManagementObject obj in objects)
                 {
                     foreach (PropertyData info in obj.Properties)
                     {
@@ -105,6 +107,11 @@ namespace bravevex
             }
             catch
             {
+            }
+            finally
+            {
+                if (objects != null) objects.Dispose();
+                results.Dispose();
             }
             
             return str_ret_val;

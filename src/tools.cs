@@ -173,6 +173,7 @@ namespace bravevex
             }
             path.CloseFigure();
             reg_ret_val = new Region(path);
+            path.Dispose();
 
             return reg_ret_val;
         }

@@ -189,6 +189,9 @@ namespace bravevex.tests
                 listener.close();
             }
             Assert.Equal(new string[] { "ping", "pong" }, received);
+            // Once closed, the listener does not connect again.
+            using (NamedPipeServerStream server = new NamedPipeServerStream(name, PipeDirection.Out, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                Assert.False(server.BeginWaitForConnection(null, null).AsyncWaitHandle.WaitOne(3000));
         }
 
         [Fact]

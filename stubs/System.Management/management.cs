@@ -8,7 +8,7 @@ using System.IO;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : ComponentModel.Component
     {
         private string class_name;
 
@@ -19,9 +19,9 @@ namespace System.Management
             class_name = words[words.Length - 1];
         }
 
-        public List<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
-            List<ManagementObject> objects = new List<ManagementObject>();
+            ManagementObjectCollection objects = new ManagementObjectCollection();
             switch (class_name.ToLower())
             {
                 case "win32_networkadapter":
@@ -51,6 +51,14 @@ namespace System.Management
             catch (Exception)
             {
             }
+        }
+    }
+
+    // The objects found; they hold nothing that needs releasing here.
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose()
+        {
         }
     }
 
