@@ -154,7 +154,10 @@ namespace bravevex
                         db_command_obj.CommandText +
                         "\n\r attempt number: " + i.ToString(), log.message_types.MT_ERROR);
                     if ((i >= attempts_number - 1) || (!is_busy_error(se)))
+                    {
+                        db_connection_obj.Close();
                         throw;
+                    }
                     // The back-off here is 10 ms per attempt, half of the step used by
                     // fill_dataset: ten attempts wait 450 ms in total.
                     System.Threading.Thread.Sleep(i * 10);
@@ -167,11 +170,14 @@ namespace bravevex
                         db_command_obj.CommandText +
                         "\n\r attempt number: " + i.ToString(), log.message_types.MT_ERROR);
                     if (i >= attempts_number - 1)
+                    {
+                        db_connection_obj.Close();
                         throw;
+                    }
                     System.Threading.Thread.Sleep(i * 10);
                 }
             }
-            // This line runs only when the loop ends without throwing.
+            // An error that is rethrown has closed the connection before.
             db_connection_obj.Close();
         }
         public void notify(object obj_writer)
@@ -233,7 +239,10 @@ namespace bravevex
                         "\n\r while executing db_command_obj.ExecuteScalar: \n\r" +
                         db_command_obj.CommandText, log.message_types.MT_ERROR);
                     if ((i >= attempts_number - 1) || (!is_busy_error(se)))
+                    {
+                        db_connection_obj.Close();
                         throw;
+                    }
                     System.Threading.Thread.Sleep(i * 10);
                 }
                 catch (Exception e)
@@ -244,7 +253,10 @@ namespace bravevex
                         db_command_obj.CommandText +
                         "\n\r attempt number: " + i.ToString(), log.message_types.MT_ERROR);
                     if (i >= attempts_number - 1)
+                    {
+                        db_connection_obj.Close();
                         throw;
+                    }
                     System.Threading.Thread.Sleep(i * 10);
                 }
             }

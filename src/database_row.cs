@@ -368,6 +368,15 @@ namespace bravevex
 		private void select(string str_new_select_statement, bool bool_all, bool bool_keep_data)
 		{
 			this.filled = false;
+			// результат прежней выборки не остается, даже если новая пуста
+			if(bool_all)
+			{
+				rows_array = new ArrayList();
+			}
+			if(bool_keep_data)
+			{
+				data_table = null;
+			}
 
 			DataSet ds = new DataSet();
 			ds = database.fill_dataset(ds, str_new_select_statement );
@@ -502,7 +511,7 @@ namespace bravevex
 			{
 				dr = dataTable.NewRow();
 				dr["Name"] = ((database_column)columns.GetByIndex(i)).name;
-				dr["Value"] = ((database_column)columns.GetByIndex(i)).data.ToString();
+				dr["Value"] = Convert.ToString(((database_column)columns.GetByIndex(i)).data);
 				dataTable.Rows.Add( dr );
 			}
 
@@ -539,11 +548,11 @@ namespace bravevex
 			{
 				dr = dataTable.NewRow();
 				dr["Name"] = al_new_names[i];
-				dr["Value"] = this[al_new_ids[i]].ToString();
+				dr["Value"] = Convert.ToString(this[al_new_ids[i]]);
 
 				if(!bool_empty)
 				{
-					dr["Value"] = this[al_new_ids[i]].ToString();
+					dr["Value"] = Convert.ToString(this[al_new_ids[i]]);
 				}
 				else
 				{
@@ -596,7 +605,7 @@ namespace bravevex
 					for( j = 0 ; j < al_new_ids.Length ; j ++ )
 					{
 						database_row row = (database_row)rows_array[i];
-						str = row[al_new_ids[j]].ToString();
+						str = Convert.ToString(row[al_new_ids[j]]);
 						dr[al_new_names[j]] = str;
 					}
 					dataTable.Rows.Add( dr );
@@ -625,7 +634,7 @@ namespace bravevex
 					dc.DataType = System.Type.GetType("System.String");
 					if(i_new_header_id > 0 )
 					{
-						dc.ColumnName = ((database_row)rows_array[i])[i_new_header_id].ToString();
+						dc.ColumnName = Convert.ToString(((database_row)rows_array[i])[i_new_header_id]);
 					}
 					else
 					{
@@ -645,7 +654,7 @@ namespace bravevex
 						dr[0] = al_new_names[i];
 						for(j = 0 ; j < rows_array.Count ; j ++ )
 						{
-							dr[j + 1] = ((database_row)rows_array[j])[al_new_ids[i]].ToString();
+							dr[j + 1] = Convert.ToString(((database_row)rows_array[j])[al_new_ids[i]]);
 						}
 						dataTable.Rows.Add( dr );
 					}
@@ -793,7 +802,7 @@ namespace bravevex
 					DataRow dr = dataTable.NewRow();
 					for(j = 0 ; j < rows_array.Count; j ++ )
 					{
-						dr[((database_row)rows_array[j])[al_new_ids[0]].ToString()] = ((database_row)rows_array[j])[al_new_ids[i]].ToString();
+						dr[((database_row)rows_array[j])[al_new_ids[0]].ToString()] = Convert.ToString(((database_row)rows_array[j])[al_new_ids[i]]);
 					}
 					dataTable.Rows.Add( dr );
 				}
@@ -824,22 +833,27 @@ namespace bravevex
 				{
 					key = dr[i_new_column_id];
 				}
-				sortedList[key] = dr;
+				// строки с одинаковым ключом хранятся списком, чтобы ни одна не потерялась
+				if(!sortedList.ContainsKey(key))
+				{
+					sortedList[key] = new ArrayList();
+				}
+				((ArrayList)sortedList[key]).Add(dr);
 			}
 
 			this.rows.Clear();
 			if(bool_ascend)
                 {
-				foreach(database_row dr in sortedList.Values)
+				foreach(ArrayList al in sortedList.Values)
 				{
-					this.rows.Add(dr);
+					this.rows.AddRange(al);
 				}
 			}
 			else
 			{
 				for(i = 0 ; i < sortedList.Count ; i ++ )
 				{
-					this.rows.Add((database_row)sortedList.GetByIndex(sortedList.Count - i - 1));
+					this.rows.AddRange((ArrayList)sortedList.GetByIndex(sortedList.Count - i - 1));
 				}
 			}
 		}
@@ -948,7 +962,7 @@ namespace bravevex
 					}
 					for(k = 0; k < i_new_ids.Length; k ++ )
 					{
-						txt_tmp += ((database_row)rows_array[j])[i_new_ids[k]].ToString();
+						txt_tmp += Convert.ToString(((database_row)rows_array[j])[i_new_ids[k]]);
 						if(k < i_new_ids.Length-1)
 						{
 							txt_tmp += ",";
@@ -1019,7 +1033,7 @@ namespace bravevex
 					// заполняем массив максимальных размеров стобцов
 					for(k = 0; k < i_new_ids.Length; k ++ )
 					{
-						str = ((database_row)rows_array[j])[i_new_ids[k]].ToString();
+						str = Convert.ToString(((database_row)rows_array[j])[i_new_ids[k]]);
 						str = str.Trim();
 						
 						if(j == 0 || ml[k] < str.Length)
@@ -1037,7 +1051,7 @@ namespace bravevex
 					}
 					for(k = 0; k < i_new_ids.Length; k ++ )
 					{
-						str = ((database_row)rows_array[j])[i_new_ids[k]].ToString();
+						str = Convert.ToString(((database_row)rows_array[j])[i_new_ids[k]]);
 						str = str.Trim();
 						str = str.PadLeft(ml[k] + 1);
 						txt_tmp += str;
@@ -1070,7 +1084,7 @@ namespace bravevex
 					// заполняем массив максимальных размеров стобцов
 					for(k = 0; k < i_new_ids.Length; k ++ )
 					{
-						str = ((database_row)rows_array[j])[i_new_ids[k]].ToString();
+						str = Convert.ToString(((database_row)rows_array[j])[i_new_ids[k]]);
 						str = str.Trim();
 						
 						if(j == 0 || ml[k] < str.Length)
@@ -1088,7 +1102,7 @@ namespace bravevex
 					}
 					for(k = 0; k < i_new_ids.Length; k ++ )
 					{
-						str = ((database_row)rows_array[j])[i_new_ids[k]].ToString();
+						str = Convert.ToString(((database_row)rows_array[j])[i_new_ids[k]]);
 						str = str.Trim();
 						str = str.PadLeft(ml[k] + 1);
 						txt_tmp += str;
@@ -1132,7 +1146,7 @@ namespace bravevex
 					{
 						if(j > 0)
 						{
-							str += "\r\n";
+							str += "\\par\r\n";
 						}
                 
 						int k;
@@ -1168,7 +1182,7 @@ namespace bravevex
 							str = "";
 						}
 					}
-					txt_tmp = new String(tc, 0, tc_pos);
+					txt_tmp += new String(tc, 0, tc_pos);
 				}
 			}
 			return txt_tmp;

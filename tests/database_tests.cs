@@ -101,9 +101,13 @@ namespace bravevex.tests
         public void provider_throws_other_errors_after_one_attempt()
         {
             string query = "SELEKT " + Guid.NewGuid().ToString("N");
+            string connections = "SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE USER = 'bravevex'";
+            int open = Convert.ToInt32(db.execute_scalar(connections));
             Assert.Throws<OdbcException>(() => db.execute(query));
             Assert.Throws<OdbcException>(() => db.execute_scalar(query));
             Assert.Throws<OdbcException>(() => db.fill_dataset(new DataSet(), query));
+            // The failed calls leave no connection open.
+            Assert.Equal(open, Convert.ToInt32(db.execute_scalar(connections)));
             // Every attempt is logged in one message with the statement: three calls, one attempt each.
             string[] messages = File.ReadAllText(new AppLog().FilePath, Encoding.Unicode).Split(new string[] { "Thread: " }, StringSplitOptions.None);
             Assert.Equal(3, Array.FindAll(messages, m => m.Contains(query)).Length);
@@ -186,6 +190,11 @@ namespace bravevex.tests
             ArrayList names = rows.select_distinct(person_row.name);
             Assert.Equal(3, names.Count);
 
+            // A select that finds nothing leaves no rows of the one before.
+            rows.filter_string = " where age > 100";
+            rows.select_all();
+            Assert.Empty(rows.rows);
+
             rows = new_row();
             rows.max = 2;
             too_big_results_set_exception e = Assert.Throws<too_big_results_set_exception>(() => rows.select_all());
@@ -234,13 +243,40 @@ namespace bravevex.tests
             rows.sort(person_row.age, true, false);
             Assert.Equal("cid", ((person_row)rows.rows[0])[person_row.name]);
             Assert.Equal("bob", ((person_row)rows.rows[2])[person_row.name]);
+            // Rows with the same key are all kept.
+            ((person_row)rows.rows[0])[person_row.age] = 25;
+            rows.sort(person_row.age, true);
+            Assert.Equal(3, rows.rows.Count);
+            Assert.Equal("ann", ((person_row)rows.rows[2])[person_row.name]);
+
+            // A column with no value and no default exports as empty text.
+            ((person_row)rows.rows[0])[person_row.stamp] = DBNull.Value;
+            int[] stamps = { person_row.stamp };
+            Assert.Equal("", rows.get_rows_table(stamps, new string[] { "Stamp" }).Rows[0][1]);
+            Assert.Equal("", rows.get_rows_table_transposed(stamps, new string[] { "Stamp" }, -1).Rows[0][1]);
+            Assert.Equal(4, rows.get_rows_table_transposed(ids, names, person_row.stamp).Columns.Count);
+            Assert.Equal("", rows.get_rows_table_transposed(new int[] { person_row.name, person_row.stamp }).Rows[0]["cid"]);
+            Assert.StartsWith("\r\n", rows.get_rows_csv(stamps));
+            Assert.StartsWith(new string(' ', 20) + "\r\n", rows.get_rows_txt(stamps));
+            Assert.Contains("\n\r" + new string(' ', 20) + "\\par", rows.get_rows_rtf(stamps));
+            person_row empty = new_row();
+            Assert.Equal("", empty.get_table().Rows.Find("stamp")["Value"]);
+            Assert.Equal("", empty.get_table(stamps, new string[] { "Stamp" }).Rows[0]["Value"]);
+            Assert.Equal("", empty.get_table(stamps, new string[] { "Stamp" }, true).Rows[0]["Value"]);
 
             person_row data = new_row();
             data.select_dataset();
             Assert.StartsWith("1,ann,30,2026/01/01 10:00:00\r\n2,bob", data.get_rows_csv(ids));
+            rtf = data.get_rows_rtf(ids);
+            Assert.StartsWith("{\\rtf1", rtf);
+            Assert.Contains(" 1, ann, 30, 2026/01/01 10:00:00\\par\r\n 2, bob", rtf);
+            Assert.EndsWith("}", rtf);
             data.alter_dataset_table(new int[] { person_row.age }, new string[] { "Years" });
             Assert.Equal(1, data.dataset_table.Columns.Count);
             Assert.Equal("Years", data.dataset_table.Columns[0].Caption);
+            data.filter_string = " where age > 100";
+            data.select_dataset();
+            Assert.Equal("", data.get_rows_csv(ids));
         }
     }
 }
