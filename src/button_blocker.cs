@@ -35,8 +35,8 @@ namespace bravevex
         /// <summary> функция разблокировки кнопки </summary>
         public static void activate_button( IAsyncResult ar )
         {
-            button_blocker been = (button_blocker) ar.AsyncState;
-            been.activate_button(true);            
+            button_blocker blocker = (button_blocker) ar.AsyncState;
+            blocker.activate_button(true);            
         }
         #endregion
         #region функции работы с формами

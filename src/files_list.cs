@@ -27,11 +27,11 @@ namespace bravevex
             string ret = null;
             DateTime timeout = DateTime.Now.AddMilliseconds(i_milliseconds);
             FileStream fs;
-            int attempts, iter, i;
+            int retry_interval, iter, i;
             string path;
             // The wait between retries is the timeout divided by 5, so a 1000 ms timeout sleeps
             // 200 ms per retry and tries roughly five times.
-            attempts = i_milliseconds / 5;
+            retry_interval = i_milliseconds / 5;
             i = 0;
             iter = 0;
             while (true)
@@ -57,7 +57,7 @@ namespace bravevex
                 // a zero or negative timeout gives a single pass.
                 if ((i < str_paths.Length) && (DateTime.Now < timeout))
                 {
-                    Thread.Sleep(attempts);
+                    Thread.Sleep(retry_interval);
                     iter++;
                 }
                 else

@@ -128,24 +128,24 @@ namespace bravevex
         // функция коннекта к именному каналу
         private void connect()
         {
-            bool bool_tmp = false; ;
-            while (!bool_tmp && !bool_closed)
+            bool bool_connected = false;
+            while (!bool_connected && !bool_closed)
             {
                 Thread.Sleep(1000);
                 try
                 {
-                    bool_tmp = true;
+                    bool_connected = true;
                     stream.Connect(10);
                 }
                 catch (TimeoutException)
                 {                    
-                    bool_tmp = false;
+                    bool_connected = false;
                     continue;
                 }
                 catch (Exception)
                 {                    
                     reinit();
-                    bool_tmp = false;
+                    bool_connected = false;
                 }
             }
         }

@@ -97,7 +97,7 @@ namespace bravevex
         public void write(byte[] buffer)
         {
             int i;
-            bool waiting_even = false;
+            bool connected_at_start = false;
             try
             {
                 // At most three attempts; a finished connection that dropped is reopened, then the
@@ -108,7 +108,7 @@ namespace bravevex
                     if (!stream.IsConnected)
                     {
                         Trace.WriteLine("stream.IsConnected " + stream.IsConnected + ", wait_connection_status " + wait_connection_status);
-                        if (i == 0) waiting_even = false;
+                        if (i == 0) connected_at_start = false;
                         switch (wait_connection_status)
                         {
                             case wait_connection_statuses.finished:
@@ -131,7 +131,7 @@ namespace bravevex
                      else
                      {
                          Trace.WriteLine("stream.IsConnected " + stream.IsConnected + ", wait_connection_status " + wait_connection_status);
-                         if (i == 0) waiting_even = true;
+                         if (i == 0) connected_at_start = true;
                          if(i > 0) 
                          {
                              Thread.Sleep(100);
@@ -149,7 +149,7 @@ namespace bravevex
                         Trace.WriteLine("write Write exception, " + e.Message);
                         // Retries only if the pipe was connected at the first attempt; otherwise
                         // it gives up after one failure.
-                        if(!waiting_even ) break;
+                        if(!connected_at_start ) break;
                     }
                  } // for loop
 
