@@ -687,8 +687,6 @@ namespace bravevex
 		//
 		public void message( Exception se, long l_message_mode, long l_message_type )
 		{
-			int id = 0;
-			
 			// Будущая строка вывода.
 			string complete_message    = "";
 			// Будущая строка стека (вывода).
@@ -702,8 +700,6 @@ namespace bravevex
 				complete_stacktrace = complete_stacktrace + temp_exception.StackTrace + " \n";
 				
 				temp_exception = temp_exception.InnerException;
-				
-				id++;
 			}
 			
 			this.message( complete_message, complete_stacktrace, (message_modes)l_message_mode, (message_types)l_message_type );

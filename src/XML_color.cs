@@ -37,8 +37,7 @@ public static implicit operator Color(XML_color XML_color_new_obj)
      {
       case ColorFormat.NamedColor:
 	      { 
-             var color1 = Color.FromName(tokens[1]);
-	         return color1;
+	         return Color.FromName(tokens[1]);
 	      } 
       case ColorFormat.ARGBColor:
           {        
@@ -46,8 +45,7 @@ public static implicit operator Color(XML_color XML_color_new_obj)
              var r = byte.Parse(tokens[2]);
              var g = byte.Parse(tokens[3]);
              var b = byte.Parse(tokens[4]);
-             var color2 = Color.FromArgb(a,r,g,b);
-	       return color2;
+	       return Color.FromArgb(a,r,g,b);
 	      }
 	 default:
 	  {

@@ -137,8 +137,7 @@ namespace bravevex
 
         public override string ToString()
         {
-            string str_ = to_string(" ");
-            return str_;
+            return to_string(" ");
         }
         
         /// <summary>

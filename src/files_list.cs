@@ -27,13 +27,12 @@ namespace bravevex
             string ret = null;
             DateTime timeout = DateTime.Now.AddMilliseconds(i_milliseconds);
             FileStream fs;
-            int retry_interval, iter, i;
+            int retry_interval, i;
             string path;
             // The wait between retries is the timeout divided by 5, so a 1000 ms timeout sleeps
             // 200 ms per retry and tries roughly five times.
             retry_interval = i_milliseconds / 5;
             i = 0;
-            iter = 0;
             while (true)
             {
                 // Resumes from the first file that failed to open, so files already locked stay
@@ -58,7 +57,6 @@ namespace bravevex
                 if ((i < str_paths.Length) && (DateTime.Now < timeout))
                 {
                     Thread.Sleep(retry_interval);
-                    iter++;
                 }
                 else
                     break;

@@ -61,12 +61,9 @@ public virtual object this[string str_index]
  get 
  { 
   object result = null;
-  object entry;
   // Returns the first match only; null if there is none.
-  foreach(object temp in this)
+  foreach(DictionaryEntry item in this)
   {
-   entry = temp;
-   DictionaryEntry item = (DictionaryEntry) entry;
    if(item.Key.ToString() == str_index)
      {
       result = item.Value;
@@ -98,13 +95,11 @@ public virtual object this[string str_index]
  /// </summary>
  public  ArrayList   get_by_key (object object_new_key)
  {
-  object item;
   ArrayList array_list = null;
 
   for(int i=0;i < Count;i++)
    {
-    item = base[i];
-    DictionaryEntry entry = (DictionaryEntry) item;
+    DictionaryEntry entry = (DictionaryEntry) base[i];
     if(entry.Key.ToString() == object_new_key.ToString())
       {
        if(array_list == null) array_list = new ArrayList();
@@ -116,13 +111,11 @@ public virtual object this[string str_index]
 
 public ArrayList   remove_by_value (object object_new_value)
  {
-  object item;
   ArrayList array_list = null;
 
   for(int i=0;i < Count;i++)
    {
-    item = base[i];
-    DictionaryEntry entry = (DictionaryEntry) item;
+    DictionaryEntry entry = (DictionaryEntry) base[i];
     // Values are compared by reference; boxed equal values do not match.
     if(entry.Value == object_new_value)
       {

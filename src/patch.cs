@@ -35,14 +35,10 @@ namespace bravevex
             first = file.first;
             last = file.last;
 
-            int i;
             string temp;
             LinkedListNode<string> current_node;
             LinkedListNode<string>  block_prev = null;
 
-            i = 0;
-
-            
             current_node = first;
             // An empty file has no first node.
             while (current_node != null)
@@ -64,7 +60,6 @@ namespace bravevex
 
                     if (current_node == last) break;
                     current_node = current_node.Next;
-                    i++;
                 
             }
             // Closes the last block; without a header there is no block.

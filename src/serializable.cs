@@ -154,12 +154,7 @@ namespace bravevex
 	
 		public serializable read_bytes(byte [] b_string)
 		{
-			serializable return_value = null;
-			
-			string tmp_arr = System.Text.Encoding.UTF8.GetString(b_string);
-			return_value = this.read_string(tmp_arr);
-			
-			return return_value;
+			return this.read_string(System.Text.Encoding.UTF8.GetString(b_string));
 		}
 		
 		//

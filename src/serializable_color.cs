@@ -30,8 +30,7 @@ namespace bravevex
    }
    public static implicit operator serializable_color(Color color_new_obj)
    {
-    serializable_color serializable_color_new_obj = new serializable_color(color_new_obj);
-    return serializable_color_new_obj;
+    return new serializable_color(color_new_obj);
    }
   } // serializable_color
 

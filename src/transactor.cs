@@ -119,7 +119,6 @@ namespace bravevex
     public object wait_event(object new_template_obj, TimeSpan ts_new_interval )
      {
       object event_object =  null;
-      int i;
       bool signaled;
       DateTime time_limit = DateTime.Now + ts_new_interval;
 
@@ -133,7 +132,6 @@ namespace bravevex
          {
 	      event_object = check_events(new_template_obj);
           if(event_object != null) log.message("message received before waiting",log.message_types.MT_INFO);
-	      i = 0;
           while(event_object == null)
            {
             // The remaining time is recomputed each pass, so repeated wakeups never stretch past
@@ -147,7 +145,6 @@ namespace bravevex
 	        // check
             event_object = check_events(new_template_obj);
 	        if(event_object != null) log.message("message received after waiting",log.message_types.MT_INFO);
-            i++;
            } // while
          }// if signaled
         } //try   
@@ -189,7 +186,7 @@ namespace bravevex
 		 // checking
 	       if(!current.accepted) 
 	        {
-	         object current_data = ((message)messages[i]).data;
+	         object current_data = current.data;
 		     // Marked received even when the template does not match, so the next scan stops here
 		     // and never revisits it.
 		     current.received = true;
