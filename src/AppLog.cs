@@ -654,7 +654,7 @@ namespace bravevex
 			//
 			// В любом случае - ожидаем мьютекса... и освобождаем.
 			//
-			file_mutex.WaitOne(-1, false);
+			file_mutex.WaitOne(Timeout.Infinite, false);
 			try
 			{
 				using(System.IO.StreamWriter file_writer = new System.IO.StreamWriter( file_path, true, System.Text.Encoding.Unicode ))

@@ -49,7 +49,7 @@ namespace bravevex
                 folder = proc_folder;
             }            
             // Only the newest 31 files matching the base name are kept.
-            files_number_maximum = (31*1);
+            files_number_maximum = 31;
            
             check_files();
 

@@ -32,7 +32,7 @@ namespace bravevex
 				str = node.InnerText;
 				foreach(string str_tmp in al_tmp)
 				{
-					log.message(" check_data, message name: " + str + " template name: " + str_tmp, 0L);
+					log.message(" check_data, message name: " + str + " template name: " + str_tmp, log.message_types.MT_INFO);
 					if(str == str_tmp )
 					{
 						bool_result = true;
