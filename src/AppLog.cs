@@ -862,8 +862,7 @@ namespace bravevex
 			try {
 				return code();
 			} catch( Exception e1 ) {
-				var e = new Exception( string.Format( str_format, args ), e1 );
-				throw e;
+				throw new Exception( string.Format( str_format, args ), e1 );
 			}
 		}
 		
